@@ -387,6 +387,47 @@ namespace Streamer
 			}
 		}
 		/// <summary>
+		/// Add a local streamer for each available video device; its streamer id is the device index.
+		/// </summary>
+		public void AddLocalStreamers()
+		{
+			m_LocalStreamers = new ArrayList();
+			ArrayList devices = LocalStreamer.GetVideoDevices();
+			for (int i = 0; i < devices.Count; i++)
+			{
+				Hashtable server = new Hashtable();
+				server[Properties.HU] = devices[i];
+				server[Properties.StreamerId] = i;
+				AddServer(server);
+
+				WorkerCommand cmd = new WorkerCommand();
+				cmd.Cmd = WorkerCommands.Add;
+				cmd.StreamerId = i;
+				cmd.StreamerName = devices[i] as string;
+				QueueCommand(cmd);
+			}
+		}
+		/// <summary>
+		/// Execute the given command on the specified local streamer and wait until it is done.
+		/// </summary>
+		/// <param name="a_iStreamerId">Streamer id</param>
+		/// <param name="a_Command">Command to execute</param>
+		/// <param name="a_Properties">Properties to use</param>
+		public void ExecuteLocalStreamerCommand(int a_iStreamerId, Commands a_Command, StreamerProperties a_Properties)
+		{
+			if (m_LocalStreamers != null)
+			{
+				WorkerCommand cmd = new WorkerCommand();
+				cmd.Cmd = WorkerCommands.ExecuteDirectStreamerCommand;
+				cmd.StreamerId = a_iStreamerId;
+				cmd.paramCommand = a_Command;
+				cmd.paramProperties = a_Properties;
+				cmd.DoneEvent = new AutoResetEvent(false);
+				QueueCommand(cmd);
+				cmd.DoneEvent.WaitOne();
+			}
+		}
+		/// <summary>
 		/// Set path where to store local streamer configuration files.
 		/// -should be like "C:\temp\" (ending with a backslash)
 		/// </summary>
@@ -422,6 +463,13 @@ namespace Streamer
 		}
 		#endregion
 		#region Status Properties
+		/// <summary>
+		/// Get list of stream servers (both local and remote).
+		/// </summary>
+		public ArrayList StreamServers
+		{
+			get { return m_StreamServers; }
+		}
 		/// <summary>
 		/// Get stream status list.
 		/// </summary>
