@@ -64,8 +64,9 @@ namespace Streamer
 		/// </summary>
 		private void Destroy()
 		{
+			StopStream();
 			m_Streamer = null;
-			if (null != m_Form) m_Form.Close();
+			if (null != m_Form) m_Form.Invoke(new MethodInvoker(m_Form.Close));
 			m_Form = null;
 		}
 		#endregion
@@ -204,7 +205,7 @@ namespace Streamer
 				#region Show form in 'modal' way but without blocking parent form.
 				Form parent = Form.ActiveForm;
 				ShowDialogCrossThread(parent, m_Form);
-				m_Form.BringToFront();
+				if (null != m_Form) m_Form.BringToFront();	// Destroy may have closed and cleared it
 				#endregion
 				m_Form = null;
 			}
@@ -547,7 +548,9 @@ namespace Streamer
 							case WorkerCommands.ShowStreamerCustomization:
 								{
 									streamer = (m_LocalStreamers[cmd.StreamerId] as LocalStreamer);
-									streamer.ShowSettingsForm();
+									Thread dialog = new Thread(streamer.ShowSettingsForm);	// own thread, so the dialog doesn't block the worker
+									dialog.ApartmentState = ApartmentState.STA;
+									dialog.Start();
 									break;
 								}
 							case WorkerCommands.ExecuteDirectStreamerCommand:
@@ -569,6 +572,8 @@ namespace Streamer
 						//
 						if (cmd.Cmd == WorkerCommands.Add)
 						{
+							m_LocalStreamers.Add(null);	// keep streamer id == list index
+							lock (m_StreamServers)
 							for (int j = 0; j < m_StreamServers.Count; j++)
 							{
 								Hashtable streamerTable = m_StreamServers[j] as Hashtable;
@@ -588,6 +593,13 @@ namespace Streamer
 							done.Set();
 						}
 					}
+				}
+			}
+			if (null != m_LocalStreamers)
+			{
+				foreach (LocalStreamer local in m_LocalStreamers)
+				{
+					if (null != local) local.Dispose();
 				}
 			}
 			m_Command = null;

@@ -3,6 +3,7 @@ using System.Collections;
 using System.IO;
 using System.Net.Sockets;
 using System.Threading;
+using System.Threading.Tasks;
 using System.Reflection;
 using System.Windows.Forms;
 using Streamer;
@@ -95,6 +96,15 @@ namespace StreamerControl.Tests
 				{
 					Assert.Empty(control.StreamServers);
 				}
+				string blocked = Path.Combine(root, "blocked");
+				Directory.CreateDirectory(blocked + "\\\\Video device stand-in 0.xml");
+				using (Streamer.StreamerControl control = LocalStreamers(blocked))
+				{
+					StreamerProperties properties = new StreamerProperties();
+					control.ExecuteLocalStreamerCommand(1, Commands.SetConfiguration, properties);
+					Assert.Single(control.StreamServers);
+					Assert.EndsWith(":8081", properties[Properties.MMS] as string);
+				}
 			}
 			finally
 			{
@@ -138,38 +148,53 @@ namespace StreamerControl.Tests
 			}
 		}
 
+		/// <summary>
+		/// Show the settings form of the given local streamer and wait until it is open.
+		/// </summary>
+		private static Form ShowSettingsForm(Streamer.StreamerControl a_Control, int a_iStreamerId)
+		{
+			a_Control.ShowLocalStreamerSettingsForm(a_iStreamerId);
+			Form form = null;
+			for (int i = 0; (null == form) && (i < 100); i++)
+			{
+				Thread.Sleep(100);
+				foreach (Form open in Application.OpenForms)
+				{
+					form = open as StreamSettingsForm;
+				}
+			}
+			Assert.NotNull(form);
+			return form;
+		}
+
 		[Fact]
-		public void ShowLocalStreamerSettingsFormShowsTheStreamAddress()
+		public void ShowLocalStreamerSettingsFormShowsTheStreamAddressWithoutBlockingCommands()
 		{
 			using (Streamer.StreamerControl control = LocalStreamers(Path.GetTempPath()))
 			{
 				StreamerProperties properties = new StreamerProperties();
 				control.ExecuteLocalStreamerCommand(1, Commands.SetConfiguration, properties);
-				control.ShowLocalStreamerSettingsForm(1);
-				Form form = null;
-				for (int i = 0; (null == form) && (i < 100); i++)
-				{
-					Thread.Sleep(100);
-					foreach (Form open in Application.OpenForms)
-					{
-						form = open as StreamSettingsForm;
-					}
-				}
-				Assert.NotNull(form);
+				Form form = ShowSettingsForm(control, 1);
 				Assert.Equal(properties[Properties.MMS], form.Controls[0].Text);
+				Task command = Task.Run(() => control.ExecuteLocalStreamerCommand(1, Commands.GetFiles, null));
+				bool done = command.Wait(5000);
 				form.Invoke(new MethodInvoker(form.Close));
-				control.ExecuteLocalStreamerCommand(1, Commands.GetFiles, null);
+				Assert.True(done);
 			}
 		}
 
 		[Fact]
-		public void DisposeEndsTheWorkerThread()
+		public void DisposeEndsTheWorkerThreadAndItsStreamsAndForms()
 		{
-			Streamer.StreamerControl control = new Streamer.StreamerControl();
+			Streamer.StreamerControl control = LocalStreamers(Path.GetTempPath());
 			Thread worker = typeof(Streamer.StreamerControl).GetField("m_WorkerThread", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(control) as Thread;
+			control.ExecuteLocalStreamerCommand(1, Commands.StartStream, new StreamerProperties());
+			Form form = ShowSettingsForm(control, 1);
 			Assert.True(worker.IsAlive);
 			control.Dispose();
 			Assert.True(worker.Join(5000));
+			Assert.False(CanConnect(8081));
+			Assert.False(form.Visible);
 		}
 	}
 }
