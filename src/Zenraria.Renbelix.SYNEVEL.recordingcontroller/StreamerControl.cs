@@ -328,7 +328,7 @@ namespace Streamer
 				int i = 0;
 				for (; i < m_StreamServers.Count; i++)
 				{
-					if ((((m_StreamServers[i] as Hashtable)[Properties.HU] as string).ToLowerInvariant()).Equals((a_ServerInfo[Properties.HU] as string).ToLowerInvariant()) == true)
+					if ((((m_StreamServers[i] as Hashtable)[Properties.HU] as string).ToLowerInvariant()).Equals(sSearch) == true)
 					{
 						//
 						// Replace
